@@ -1,0 +1,18 @@
+using DGC.Contract.Model;
+
+namespace DGC.Validation.Models.Results
+{
+    public class VerificationResultArgs
+    {
+        /// <summary>
+        /// Only ServiceSuccess counts as success; every other status is a failure.
+        /// </summary>
+        public bool Success => Status == VerificationStatus.ServiceSuccess;
+        public VerificationStatus Status { get; }
+
+        public VerificationResultArgs(VerificationStatus status)
+        {
+            Status = status;
+        }
+    }
+}
