@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text.Json;
 using DGC.Contract;
@@ -32,12 +33,13 @@ namespace DGC.Services
             {
                 var instance = JsonDocument.Parse(dccJsonString).RootElement;
                 var schema = JsonSchema.FromText(_schema);
-                var result = schema.Validate(instance);
+                var result = schema.Evaluate(instance, new EvaluationOptions { OutputFormat = OutputFormat.List });
 
                 return new SchemaValidationResult
                 {
                     Success = result.IsValid,
-                    Message = result.Message,
+                    Message = result.IsValid ? null : string.Join("; ", result.Details.Where(d => d.HasErrors)
+                        .SelectMany(d => d.Errors.Values.Select(e => $"{d.InstanceLocation}: {e}"))),
                 };
             }
             catch (Exception ex)

@@ -598,6 +598,12 @@ namespace DGC.Contract.Model
         UPLOAD = 1,
         CSCA = 2,
         DSC = 3,
+        DCC = 4,
+        Recovery = 5,
+        Test = 6,
+        DS = 7,
+        BACKEND = 8,
+        NONE = 9,
     }
     public enum DGCType
     {

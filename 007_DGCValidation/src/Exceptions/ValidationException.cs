@@ -5,7 +5,7 @@ namespace DGC.Validation.Exceptions
 {
     /// <summary>
     /// Status tells callers which validation step failed. DGCValidator throws it with
-    /// DGCSignatureNotSuccess when verification failed.
+    /// NotPerformed when verification failed.
     /// </summary>
     public class ValidationException : DgcException
     {

@@ -24,7 +24,7 @@ namespace DGC.Validation.Models
             var country = cwt.Issuer;
 
             if(kid == null || country == null)
-                throw new VerificationException(VerificationStatus.ServiceKidNull, "KId or country are missing from DGC.");
+                throw new VerificationException(VerificationStatus.DGCFormatError, "KId or country are missing from DGC.");
 
             var expiration = cwt.Expiration;
             var issuedTime = cwt.IssuedAt;
@@ -45,19 +45,19 @@ namespace DGC.Validation.Models
                 var publicKey = new PublicKeyRaw { Data = cert };
                 var valid = signature.IsSignatureValid(coseParams, publicKey);
                 if (!valid)
-                    throw new VerificationException(VerificationStatus.ServiceSignatureInvalid);
+                    throw new VerificationException(VerificationStatus.InvalidSignature);
             }
             else
             {
                 // Tells apart a country whose certificates lack this kid from a country with no
                 // certificates at all.
                 if (certificates.Any())
-                    throw new VerificationException(VerificationStatus.ServiceCertNotMatchWithKid);
+                    throw new VerificationException(VerificationStatus.CertificateNotMatched);
                 
-                throw new VerificationException(VerificationStatus.ServiceNoCertFound);
+                throw new VerificationException(VerificationStatus.CertificatesNotStored);
             }
 
-            var result = new VerificationResultArgs(VerificationStatus.ServiceSuccess);
+            var result = new VerificationResultArgs(VerificationStatus.Success);
             return result;
         }
     }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DGC.Contract.Exceptions;
 using DGC.Contract.Model;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.X509;

@@ -17,11 +17,11 @@ namespace DGC.Validation.Services
             try
             {
                 if (code is null)
-                    return VerificationStatus.Unknown;
+                    return VerificationStatus.Other;
                 //Extract COSE from QRCode
                 var status = extractCOSE(code, out var cose);
                 if (status != COSEStatus.Success)
-                    return VerificationStatus.Unknown;
+                    return VerificationStatus.Other;
                 //Extract DGC from COSE
                 var result = GetContent(code);
                 //Verify the DGC content could be read
@@ -30,7 +30,7 @@ namespace DGC.Validation.Services
             }
             catch (Exception e)
             {
-                return VerificationStatus.Unknown;
+                return VerificationStatus.Other;
             }
             return VerificationStatus.Success;
         }
@@ -58,24 +58,24 @@ namespace DGC.Validation.Services
         {
             if (code is null)
             {
-                return new ValidationResult(VerificationStatus.Unknown, ValidationStatus.Unknown, null, "Invalid QR code");
+                return new ValidationResult(VerificationStatus.Other, ValidationStatus.Other, null, "Invalid QR code");
             }
 
             var extractCOSEStatus = Services.DGCService.extractCOSE(code, out var cose);
             if (extractCOSEStatus != COSEStatus.Success)
             {
-                return new ValidationResult(VerificationStatus.Unknown, ValidationStatus.Unknown, null, "Unable to extract COSE");
+                return new ValidationResult(VerificationStatus.Other, ValidationStatus.Other, null, "Unable to extract COSE");
             }
             var dgc = DGC.Validation.Models.DGC.Create(cose.Cwt);
             if (dgc == null)
             { 
-                return new ValidationResult(VerificationStatus.DGCStructureInvalid, ValidationStatus.Unknown, null, "");
+                return new ValidationResult(VerificationStatus.DGCFormatError, ValidationStatus.Other, null, "");
             }
             var data = dgc.Source;
             var verification = await verify(cose);
             if (!verification.Success)
             {
-                return new ValidationResult(verification.Status, ValidationStatus.InvalidCertificate, null, null); 
+                return new ValidationResult(verification.Status, ValidationStatus.NotPerformed, null, null); 
             }
             var validation = await validate(validateForCountry, verification, dgc);
             var result = new ValidationResult(verification.Status, validation.Status, validation.RulesResult, null);
@@ -130,7 +130,7 @@ namespace DGC.Validation.Services
             }
             catch (Exception e)
             {
-                return new VerificationResultArgs(VerificationStatus.Unknown);
+                return new VerificationResultArgs(VerificationStatus.Other);
             }
         }
 
@@ -148,7 +148,7 @@ namespace DGC.Validation.Services
             }
             catch (Exception e)
             {
-                return new ValidationResultArgs(ValidationStatus.Unknown,null);
+                return new ValidationResultArgs(ValidationStatus.Other,null);
             }
 
         }

@@ -5,9 +5,9 @@ namespace DGC.Validation.Models.Results
     public class VerificationResultArgs
     {
         /// <summary>
-        /// Only ServiceSuccess counts as success; every other status is a failure.
+        /// Only Success counts as success; every other status is a failure.
         /// </summary>
-        public bool Success => Status == VerificationStatus.ServiceSuccess;
+        public bool Success => Status == VerificationStatus.Success;
         public VerificationStatus Status { get; }
 
         public VerificationResultArgs(VerificationStatus status)

@@ -50,7 +50,7 @@ namespace DGC.Validation.Models.Validation
                     var result = await ruleValidator.ValidateRuleAsync(dgc.Source, rule.Rule, RulesForCountry, true);
                     // Index 0 adds no suffix; index 2 on rule "R" gives the name "R2".
                     var indexSuffix = rule.Index > 0 ? rule.Index.ToString() : "";
-                    rulesResult.Add(new RuleCheckResult(result.Result, rule.Name + indexSuffix, rule.Rule, result.ErrorReason));
+                    rulesResult.Add(new RuleCheckResult(result.success, rule.Name + indexSuffix, rule.Rule, result.message));
                 }
             }
 

@@ -23,13 +23,13 @@ namespace DGC.Validation.Models.Validation
             string country, VerificationResultArgs verification, DGC dgc)
         {
             if (!verification.Success)
-                throw new ValidationException(ValidationStatus.DGCSignatureNotSuccess);
+                throw new ValidationException(ValidationStatus.NotPerformed);
 
             var ruleCheckResult = await validationService.IsDGCValidAsync(country, dgc);
 
-            // Rule failures are also reported as DGCSignatureNotSuccess; the individual outcomes
+            // Rule failures are also reported as NotPerformed; the individual outcomes
             // are in RulesResult.
-            var status = ruleCheckResult.IsPassed ? ValidationStatus.Success : ValidationStatus.DGCSignatureNotSuccess;
+            var status = ruleCheckResult.IsPassed ? ValidationStatus.Success : ValidationStatus.NotPerformed;
             var result = new ValidationResultArgs(status, ruleCheckResult);
 
             return result;
