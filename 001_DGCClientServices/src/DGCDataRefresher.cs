@@ -27,7 +27,7 @@ namespace DGC.Client.Services
         /// Errors are returned as a false flag with a message instead of being thrown, so the cache
         /// is left as it was when any call fails.
         /// </summary>
-        public async Task<(bool, string)> RefreshDataAsync(string country = null, CancellationToken cancelToken = default, [CallerMemberName] string memberName = null)
+        public async Task<(bool success, string errorMessage)> RefreshDataAsync(string country = null, CancellationToken cancelToken = default, [CallerMemberName] string memberName = null)
         {
             try
             {

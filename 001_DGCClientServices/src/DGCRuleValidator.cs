@@ -27,7 +27,7 @@ namespace DGC.Client.Services
         /// messages). When date checking is on and the rule is outside its window, returns (true,
         /// null), so an inactive rule never fails a certificate.
         /// </summary>
-        public async Task<(bool isValid, string failedChecks)> ValidateRuleAsync(DGCJson dgc, DGCBusinessRule rule, string destinationCountry, bool checkDateValidity = true)
+        public async Task<(bool success, string message)> ValidateRuleAsync(DGCJson dgc, DGCBusinessRule rule, string destinationCountry, bool checkDateValidity = true)
         {
             // Both bounds are inclusive and compared in UTC; ValidFrom and ValidTo are assumed to
             // be UTC as well.
@@ -96,7 +96,7 @@ namespace DGC.Client.Services
             try
             {
                 var res = await ValidateRuleAsync(JsonConvert.DeserializeObject<DGCJson>(dgcJson), JsonConvert.DeserializeObject<DGCBusinessRule>(rule), destinationCountry, checkDateValidity);
-                return res.isValid;
+                return res.success;
             }
             catch (Exception)
             {

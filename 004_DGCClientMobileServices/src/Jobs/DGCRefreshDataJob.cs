@@ -37,7 +37,7 @@ namespace DGC.Client.Mobile.Services.Jobs
                 return;
             }
 
-            await _refresher.RefreshDataAsync(cancellationToken: cancelToken);
+            await _refresher.RefreshDataAsync(cancelToken: cancelToken);
         }
 
         private void CheckVersion()
