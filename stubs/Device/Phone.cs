@@ -8,6 +8,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using Microsoft.Extensions.DependencyInjection;
+using GoogleVisionBarCodeScanner;
 using Xamarin.Essentials.Interfaces;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -135,13 +136,12 @@ namespace DeviceHost
             else Say("type a number to tap, scan <text>, pull, back, network off|on or quit");
         }
 
-        // The camera on screen sees the text: the scanner stand-in's CameraView.Detect(string) raises OnDetected while scanning.
+        // The camera on screen sees the text: CameraView raises OnDetected with it while scanning is on.
         void Scan(string text)
         {
-            var camera = Screen.Visible(Displayed).FirstOrDefault(e => e.GetType().Name == "CameraView");
-            var detect = camera?.GetType().GetMethod("Detect", new[] { typeof(string) });
-            if (detect == null) Say(camera == null ? "no camera on the screen" : "the camera view has no Detect(string)");
-            else detect.Invoke(camera, new object[] { text });
+            var camera = Screen.Visible(Displayed).OfType<CameraView>().FirstOrDefault();
+            if (camera == null) Say("no camera on the screen");
+            else if (!camera.Detect(text)) Say("the camera ignored the code: scanning is off");
         }
 
         // The platform sets IsRefreshing; RefreshView then runs its Command.
