@@ -57,6 +57,7 @@ namespace DeviceHost
 
         void Show(Element e, List<string> lines)
         {
+            if (e is RefreshView { IsRefreshing: true }) lines.Add("(refreshing)");
             switch (e)
             {
                 case Label l:

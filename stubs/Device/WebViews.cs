@@ -36,7 +36,10 @@ namespace DeviceHost
             var engine = new Engine();
             _open.Add(view, engine);
             engine.SetValue("invokeCSharpAction", new Action<JsValue>(data =>
-                _loop.Post(() => invokeAction.Invoke(view, new object[] { data.IsNull() || data.IsUndefined() ? null : data.ToString() }))));
+            {
+                Console.WriteLine($"[webview] invokeCSharpAction({data})");
+                _loop.Post(() => invokeAction.Invoke(view, new object[] { data.IsNull() || data.IsUndefined() ? null : data.ToString() }));
+            }));
             ((IWebViewController)view).EvaluateJavaScriptRequested += script =>
             {
                 var result = new TaskCompletionSource<string>();

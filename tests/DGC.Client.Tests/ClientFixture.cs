@@ -3,17 +3,15 @@
 // switchable connectivity.
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using DGC.Client.Contract.Settings;
 using DGC.Client.Mobile.UI.Modules;
 using DGC.Contract;
 using DGC.Contract.Model;
 using DGC.Contract.Settings.Model;
+using DGC.Tests.Shared;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using Shiny;
@@ -32,14 +30,11 @@ namespace DGC.Client.Tests
         public readonly MemorySettings Settings = new MemorySettings();
         public readonly SwitchableConnectivity Connectivity = new SwitchableConnectivity();
         public readonly string GatewayAddress;
-        readonly Process _gateway;
+        readonly GatewayProcess _gateway = new GatewayProcess();
 
         public ClientFixture()
         {
-            var port = FreePort();
-            _gateway = Process.Start(new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "Gateway.dll")}\" {port}") { RedirectStandardOutput = true });
-            while (_gateway.StandardOutput.ReadLine() is string line && !line.StartsWith("Gateway listening")) { }
-            Settings.DGCGateway.BaseAddress = GatewayAddress = $"http://127.0.0.1:{port}/";
+            Settings.DGCGateway.BaseAddress = GatewayAddress = _gateway.Address;
 
             var services = new ServiceCollection();
             services.AddSingleton<ISecureUserSettings>(Settings);
@@ -51,21 +46,7 @@ namespace DGC.Client.Tests
             ShinyHost.ServiceProvider = services.BuildServiceProvider();
         }
 
-        /// <summary>A loopback port nothing listens on (until someone takes it).</summary>
-        public static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
-        public void Dispose()
-        {
-            _gateway.Kill(true);
-            _gateway.Dispose();
-        }
+        public void Dispose() => _gateway.Dispose();
     }
 
     /// <summary>In-memory ISecureUserSettings, IUserSettings and IAppSettings in one.</summary>

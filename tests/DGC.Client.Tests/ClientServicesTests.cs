@@ -9,6 +9,7 @@ using DGC.Client.Mobile.Services.Jobs;
 using DGC.Client.Services;
 using DGC.Contract;
 using DGC.Contract.Model;
+using DGC.Tests.Shared;
 using DGC.Validation.Services;
 using Microsoft.Extensions.DependencyInjection;
 using Shiny;
@@ -55,7 +56,7 @@ namespace DGC.Client.Tests
             Assert.Empty(_settings.CachedValidationRulesForCountries["ME"]);
 
             var (countries, trustLists, stamp) = (_settings.CachedOnboardedCountries, _settings.CachedTrustListsForCountries, _settings.CacheTimestampUtc);
-            _settings.DGCGateway.BaseAddress = $"http://127.0.0.1:{ClientFixture.FreePort()}/";
+            _settings.DGCGateway.BaseAddress = $"http://127.0.0.1:{GatewayProcess.FreePort()}/";
             var (success, message) = await Refresh();
             Assert.False(success);
             Assert.NotEmpty(message);
