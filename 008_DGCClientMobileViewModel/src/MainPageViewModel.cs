@@ -1,6 +1,4 @@
-using DGC.Client.Mobile.Common;
 using DGC.Client.Mobile.ViewModel.Core;
-using DGC.Client.Mobile.Contract.ViewModel;
 using DGC.Contract;
 using DGC.Contract.Model;
 using Prism.Commands;

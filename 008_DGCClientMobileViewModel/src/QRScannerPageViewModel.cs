@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using GoogleVisionBarCodeScanner;
 using DGC.Client.Mobile.ViewModel.Core;
+using DGC.Contract;
 using DGC.Contract.Model;
 using DGC.Validation.Services;
 using Prism.Commands;

@@ -1,9 +1,7 @@
 using System;
 using DGC.Client.Mobile.ViewModel.Core;
-using DGC.Client.Mobile.Contract.ViewModel.ViewModel.Wallet;
 using Prism.Commands;
 using Prism.Navigation;
-using DGC.Client.Mobile.Common;
 
 
 namespace DGC.Client.Mobile.ViewModel

@@ -1,6 +1,5 @@
 using DGC.Contract;
 using DGC.Contract.Model;
-using Essential.Diagnostics;
 using Prism.Commands;
 using Prism.Navigation;
 using QRCoder;
@@ -12,7 +11,6 @@ using System.Windows.Input;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using DGC.Client.Mobile.ViewModel.Models;
-using static DGC.Client.Mobile.ViewModel.Core.ReactiveViewModel;
 using DGC.Client.Mobile.ViewModel.Core;
 using ReactiveUI.Fody.Helpers;
 using System.Threading.Tasks;
@@ -452,32 +450,32 @@ namespace DGC.Client.Mobile.ViewModel
                         failReason = "Потпис није исправан";
                         break;
                     }
-                case VerificationStatus.NoCertificateFound:
+                case VerificationStatus.CertificateNotMatched:
                     {
                         failReason = "Није пронађен одговарајући сертификат - QR код је можда застарео";
                         break;
                     }
-                case VerificationStatus.NoCertificatesFound:
+                case VerificationStatus.CertificatesNotStored:
                     {
                         failReason = "Није пронађен ниједан сертификат";
                         break;
                     }
-                case VerificationStatus.CertificateExpired:
+                case VerificationStatus.DGCExpired:
                     {
                         failReason = "Дигитални зелени сертификат је истекао";
                         break;
                     }
-                case VerificationStatus.UnknownContentType:
+                case VerificationStatus.IsNotDGC:
                     {
                         failReason = "Сертификат није ЕУ Дигитални зелени сертификат";
                         break;
                     }
-                case VerificationStatus.ValidationException:
+                case VerificationStatus.DGCFormatError:
                     {
                         failReason = "Неисправан формат Дигиталног зеленог сертификата";
                         break;
                     }
-                case VerificationStatus.UnknownError:
+                case VerificationStatus.Other:
                     {
                         failReason = $"...";
                         break;

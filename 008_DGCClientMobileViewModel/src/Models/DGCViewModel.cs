@@ -1,4 +1,3 @@
-using DGC.Client.Mobile.Contract.Models;
 using DGC.Contract.Model;
 using System.Collections.Generic;
 using System.Threading.Tasks;

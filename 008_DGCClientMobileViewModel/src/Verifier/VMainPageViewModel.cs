@@ -1,5 +1,4 @@
 using DGC.Client.Mobile.ViewModel.Core;
-using DGC.Client.Mobile.ViewModel.Resources;
 using DGC.Contract;
 using DGC.Contract.Model;
 using Prism.Commands;

@@ -1,6 +1,4 @@
-using DGC.Client.Mobile.Contract.Model;
 using DGC.Client.Mobile.ViewModel.Core;
-using DGC.Client.Mobile.ViewModel.Resources;
 using DGC.Contract;
 using DGC.Contract.Model;
 using Prism.Commands;

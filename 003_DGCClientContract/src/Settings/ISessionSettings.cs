@@ -1,0 +1,6 @@
+namespace DGC.Client.Contract.Settings
+{
+    public interface ISessionSettings
+    {
+    }
+}
