@@ -5,19 +5,34 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using DGC.Client.Mobile.Contract;
+using DGC.Client.Mobile.UI.Pages;
+using DGC.Client.Mobile.UI.Pages.Verifier;
+using DGC.Client.Mobile.UI.Pages.Wallet;
+using DGC.Client.Mobile.UI.Popups;
+using DGC.Client.Mobile.ViewModel;
 using DGC.Client.Mobile.ViewModel.Core;
+using DGC.Client.Mobile.ViewModel.Popups;
+using DGC.Client.Mobile.ViewModel.Verifier;
+using DGC.Client.Mobile.ViewModel.Wallet;
 using Prism.Behaviors;
 using Microsoft.Extensions.Configuration;
 using Prism.AppModel;
-using Prism.Events;
 using Microsoft.Extensions.Logging;
-using Prism.Plugin.Logging;
 
 namespace DGC.Client.Mobile.UI
 {
     public partial class App : PrismApplication
     {
-        public App()
+        private static AppType _appType;
+
+        /// <summary>
+        /// The base constructor runs OnInitialized, so the choice is kept before it runs.
+        /// </summary>
+        public App(AppType appType = AppType.Validator) : this(_appType = appType, 0)
+        {
+        }
+
+        private App(AppType appType, int _)
         {
         }
 
@@ -42,7 +57,7 @@ namespace DGC.Client.Mobile.UI
 
                 // Startup navigation failures are swallowed below, so the app stays up without a
                 // main page.
-                await NavigationService.NavigateAsync("VMainPage");
+                await NavigationService.NavigateAsync(_appType == AppType.Wallet ? "WMainPage" : "VMainPage");
             }
             catch(Exception)
             {
@@ -55,6 +70,21 @@ namespace DGC.Client.Mobile.UI
             // The base registrations are needed before the app's own singleton is added.
             containerRegistry.RegisterRequiredTypes();
             containerRegistry.RegisterSingleton<IKeyboardMapper, KeyboardMapper>();
+        }
+
+        protected override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            containerRegistry.RegisterForNavigation<VMainPage, VMainPageViewModel>();
+            containerRegistry.RegisterForNavigation<WMainPage, WMainPageViewModel>();
+            containerRegistry.RegisterForNavigation<QRScannerPage, QRScannerPageViewModel>();
+            containerRegistry.RegisterForNavigation<ValidationPage, ValidationPageViewModel>();
+            containerRegistry.RegisterForNavigation<VManualsPage, ManualsViewModel>();
+            containerRegistry.RegisterForNavigation<WManualsPage, ManualsViewModel>();
+            containerRegistry.RegisterForNavigation<ExpiredWarningPopup, ExpiredWarningPopupViewModel>();
+            containerRegistry.RegisterForNavigation<ConfirmationPopup, ConfirmationPopupViewModel>();
+            containerRegistry.RegisterForNavigation<MainPage, MainPageViewModel>();
+            containerRegistry.RegisterForNavigation<SecondPage, SecondPageViewModel>();
+            containerRegistry.RegisterSingleton<IPageBehaviorFactory, CustomPageBehaviorFactory>();
         }
 
         protected override void OnNavigationError(INavigationError navigationError)

@@ -18,7 +18,7 @@ namespace DGC.Client.Mobile.UI
 
             // Keeps content out of the notch and home indicator areas.
             page.On<iOS>().SetUseSafeArea(true);
-            NavigationPage.SetHasNavigationBar(page, false);
+            Xamarin.Forms.NavigationPage.SetHasNavigationBar(page, false);
 
             // The status bar colour is set only on iOS, from the PrimaryBackgroundColor resource
             // in App.xaml.

@@ -20,7 +20,8 @@ namespace Shiny
         /// 3. every INotifyPropertyChanged singleton is bound to its store (ObjectStoreBinder);
         /// 4. startup.CreateServiceProvider builds the container (a startup may add registrations
         /// there first) and it becomes ServiceProvider; 5. Start() runs once on each registered
-        /// singleton that implements IShinyStartupTask, in registration order.
+        /// singleton that implements IShinyStartupTask, in registration order. A startup that
+        /// returns null (PrismStartup) builds the container later and runs step 5 itself.
         /// </summary>
         public static void Init(IPlatform platform, IShinyStartup startup)
         {
@@ -29,7 +30,13 @@ namespace Shiny
             startup.ConfigureServices(services, platform);
             ObjectStoreBinder.Bind(services, platform);
             ServiceProvider = startup.CreateServiceProvider(services);
+            if (ServiceProvider != null)
+                StartTasks(services);
+        }
 
+        /// <summary>Step 5 of Init, over ServiceProvider.</summary>
+        internal static void StartTasks(IServiceCollection services)
+        {
             var tasks = services
                 .Where(d => d.Lifetime == ServiceLifetime.Singleton && !d.IsKeyedService &&
                     typeof(IShinyStartupTask).IsAssignableFrom(d.ImplementationType ?? d.ImplementationInstance?.GetType() ?? d.ServiceType))

@@ -4,12 +4,10 @@ using System.IO;
 using GoogleVisionBarCodeScanner;
 using DGC.Contract.Model;
 using DGC.Validation.Services;
-using DGC.Client.Mobile.ViewModel.ViewModel;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.Collections.Generic;
-using DGC.Client.Mobile.Contract.Base;
 
 namespace DGC.Client.Mobile.UI.Pages
 {
@@ -74,7 +72,7 @@ namespace DGC.Client.Mobile.UI.Pages
                 var QR = DGC.Contract.Model.QRCode.Create(result);
 
                 var isDGC = DGCService.IsDGC(QR);
-                if (isDGC == VerificationStatus.SUCCESS)
+                if (isDGC == VerificationStatus.Success)
                 {
                     // Validation is always done against the fixed country code "RS".
                     var ValidateResult = await DGCService.VerifyAndValidate(QR, "RS");

@@ -6,14 +6,6 @@ namespace DGC.Client.Mobile.UI.Pages {
     public partial class ValidationPage : ContentPage {
 
         /// <summary>
-        /// Throws if the key is absent from application resources; casts at call sites assume the
-        /// stored type.
-        /// </summary>
-        private static object FindStaticResource(string key) {
-            return Application.Current.Resources[key];
-        }
-
-        /// <summary>
         /// Builds the whole view tree in code; bindings resolve against the page's BindingContext.
         /// </summary>
         private void InitializeComponent() {
@@ -29,7 +21,7 @@ namespace DGC.Client.Mobile.UI.Pages {
             string verifyingString = "Верификација у току...";
 
             BackgroundColor = (Color)FindStaticResource("PrimaryBackgroundColor");
-            SetBinding(Page.TitleProperty, "Title");
+            this.SetBinding(Page.TitleProperty, "Title");
             Resources.Add("negateConverter", negateConverter);
             Resources.Add("acceptString", acceptString);
             Resources.Add("rejectString", rejectString);
@@ -237,7 +229,7 @@ namespace DGC.Client.Mobile.UI.Pages {
             var detailRowStyle = new Style(typeof(StackLayout));
             detailRowStyle.Setters.Add(new Setter { Property = StackLayout.OrientationProperty, Value = StackOrientation.Horizontal });
             detailRowStyle.Setters.Add(new Setter { Property = View.MarginProperty, Value = new Thickness(0d, 0d, 0d, 10d) });
-            detailRowStyle.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = new Thickness(10d, 5d) });
+            detailRowStyle.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(10d, 5d) });
             detailsView.Resources.Add("style1", detailRowStyle);
 
             var detailsHeader = new StackLayout();

@@ -87,6 +87,22 @@ namespace DGC.Client.Mobile.UI.Pages
             return row;
         }
 
+        /// <summary>Loads the row of the reasons list (InitializeComponent sets its fields).</summary>
+        private class s
+        {
+            public object[] parentValues;
+            public ValidationPage root;
+            public object LoadDataTemplate() => root.LoadErrorTemplate();
+        }
+
+        /// <summary>Loads the row of the certificate details.</summary>
+        private class t
+        {
+            public object[] parentValues;
+            public ValidationPage root;
+            public object LoadDataTemplate() => root.LoadCertificateDetailTemplate();
+        }
+
         /// <summary>
         /// Page resources take precedence over application resources; throws KeyNotFoundException
         /// when neither defines the key, so a missing resource fails while the template is built.

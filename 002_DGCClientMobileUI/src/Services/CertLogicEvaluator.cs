@@ -15,7 +15,7 @@ namespace DGC.Client.Mobile.UI.Services
         bool _isInitialized;
         private CustomWebView _webView;
 
-        public async Task<(bool success, string errorCodes)> EvaluateCertLogicExpressionOnDataAsync(string certLogic, string jsonData)
+        public async Task<(bool isSuccess, string message)> EvaluateCertLogicExpressionOnDataAsync(string certLogic, string jsonData)
         {
             try
             {

@@ -2,14 +2,16 @@ using DGC.Client.Mobile.UI.ValueConverters;
 using Prism.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
-using static DGC.Contract.Model.Enums;
 
 namespace DGC.Client.Mobile.UI.Pages.Wallet
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class WMainPage : ContentPage
     {
+        private StackLayout webViewAnchor;
+
         private void InitializeComponent()
         {
             Resources.Add("negateConverter", new NegateValueConverter());
@@ -24,6 +26,9 @@ namespace DGC.Client.Mobile.UI.Pages.Wallet
 
             // Header
             webViewAnchor = new StackLayout { StyleId = "webViewAnchor" };
+            // CertLogicEvaluator finds the anchor by name on the page.
+            NameScope.SetNameScope(this, new NameScope());
+            NameScope.GetNameScope(this).RegisterName("webViewAnchor", webViewAnchor);
 
             var titleLabel = new Label
             {

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace DGC.Client.Mobile.UI.Pages.Wallet
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class WMainPage : ContentPage
     {
         /// <summary>
@@ -12,6 +11,8 @@ namespace DGC.Client.Mobile.UI.Pages.Wallet
         /// It is called for each cell the list creates, so every row gets new view objects but
         /// reads the same resources.
         /// </summary>
+        private object LoadCertificateTemplate() => LoadDataTemplate(this);
+
         public static ViewCell LoadDataTemplate(WMainPage root)
         {
             var viewCell = new ViewCell();
@@ -45,7 +46,7 @@ namespace DGC.Client.Mobile.UI.Pages.Wallet
                             // must expose a DGCType property. Value is compared against the enum
                             // members, and the setters apply only while the value matches.
                             Binding = new Binding("DGCType"),
-                            Value = DGCType.EU_DCC,
+                            Value = DGCType.Vaccine,
                             Setters =
                             {
                                 new Setter
@@ -64,7 +65,7 @@ namespace DGC.Client.Mobile.UI.Pages.Wallet
                         new DataTrigger(typeof(Frame))
                         {
                             Binding = new Binding("DGCType"),
-                            Value = DGCType.EU_Test,
+                            Value = DGCType.Test,
                             Setters =
                             {
                                 new Setter
@@ -81,7 +82,7 @@ namespace DGC.Client.Mobile.UI.Pages.Wallet
                         new DataTrigger(typeof(Frame))
                         {
                             Binding = new Binding("DGCType"),
-                            Value = DGCType.EU_Recovery,
+                            Value = DGCType.Recovery,
                             Setters =
                             {
                                 new Setter
@@ -112,7 +113,7 @@ namespace DGC.Client.Mobile.UI.Pages.Wallet
                                 // triggers above, so a new certificate type needs an entry in both
                                 // lists to get both a colour and an icon.
                                 Binding = new Binding("DGCType"),
-                                Value = DGCType.EU_DCC,
+                                Value = DGCType.Vaccine,
                                 Setters =
                                 {
                                     new Setter
@@ -128,7 +129,7 @@ namespace DGC.Client.Mobile.UI.Pages.Wallet
                             new DataTrigger(typeof(Image))
                             {
                                 Binding = new Binding("DGCType"),
-                                Value = DGCType.EU_Test,
+                                Value = DGCType.Test,
                                 Setters =
                                 {
                                     new Setter
@@ -141,7 +142,7 @@ namespace DGC.Client.Mobile.UI.Pages.Wallet
                             new DataTrigger(typeof(Image))
                             {
                                 Binding = new Binding("DGCType"),
-                                Value = DGCType.EU_Recovery,
+                                Value = DGCType.Recovery,
                                 Setters =
                                 {
                                     new Setter

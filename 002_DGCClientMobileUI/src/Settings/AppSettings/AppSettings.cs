@@ -1,8 +1,5 @@
 using DGC.Client.Contract.Settings;
-using DGC.Contract.Settings.Abstraction;
-using DGC.Contract.Settings.Enumeration;
 using DGC.Contract.Settings.Model;
-using DGC.Contract.Settings.ModelFactory;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.FileProviders;
 using ReactiveUI;

@@ -7,7 +7,6 @@ using DGC.Contract;
 using DGC.Contract.Model;
 using DGC.Contract.Settings.Model;
 using DGC.Services;
-using DGC.Validation.Model;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using Shiny.Stores;
