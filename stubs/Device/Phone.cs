@@ -1,13 +1,17 @@
-// Stand-in for the phone / device host: runs the Forms platform and the app on its loop, sends
-// Appearing/Disappearing as pages come and go, holds the open alerts, prints the screen after each step
-// and turns the lines typed on stdin into taps, camera scans, pulls, the back key and network switches.
+// Stand-in for the phone / device host: runs the Forms platform and the app on its loop (also ReactiveUI's
+// main thread), sends Appearing/Disappearing as pages come and go, holds the open alerts, prints the screen
+// after each step and turns the lines typed on stdin into taps, camera scans, pulls, the back key and
+// network switches. The app's log goes to stderr, as a phone's system log.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reactive.Concurrency;
 using System.Text;
 using System.Threading;
 using Microsoft.Extensions.DependencyInjection;
+using ReactiveUI;
 using GoogleVisionBarCodeScanner;
 using Xamarin.Essentials.Interfaces;
 using Xamarin.Forms;
@@ -54,6 +58,8 @@ namespace DeviceHost
         {
             Console.OutputEncoding = Console.InputEncoding = Encoding.UTF8;
             FormsPlatform.Init(Loop, Quit);
+            RxApp.MainThreadScheduler = new SynchronizationContextScheduler(Loop);
+            Trace.Listeners.Add(new TextWriterTraceListener(Console.Error));
             MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (_, a) => Show(new Dialog(new[] { a.Title, a.Message },
                 a.Accept == null ? new[] { a.Cancel } : new[] { a.Accept, a.Cancel }, i => a.SetResult(i == 0 && a.Accept != null))));
             Loop.Quiet += PrintScreen;

@@ -1,7 +1,12 @@
 // Stand-in for the phone / device host: the start command.
 //   dotnet run --project stubs/Device -- verifier|wallet [--gateway URL] [--data DIR]
 using System;
+using System.Collections.Generic;
 using System.IO;
+using DGC.Client.Mobile.UI;
+using DGC.Client.Mobile.ViewModel;
+using Microsoft.Extensions.Configuration;
+using Shiny;
 using Xamarin.Forms;
 
 namespace DeviceHost
@@ -46,15 +51,22 @@ namespace DeviceHost
             }
         }
 
-        // THE place where the phone starts the app, as its platform code would. To be wired once part 002 builds:
-        //   Startup.Configuration = new ConfigurationBuilder()
-        //       .AddJsonStream(typeof(App).Assembly.GetManifestResourceStream("DGC.Client.Mobile.UI.appsettings.json"))
-        //       .AddInMemoryCollection(options.Gateway == null ? null : new Dictionary<string, string> { ["DGCGateway:BaseAddress"] = options.Gateway })
-        //       .Build();
-        //   (the Shiny stand-in's stores folder) = options.DataFolder;
-        //   ShinyHost.Init(<the Shiny stand-in's platform>, new Startup(phone.AddServices));
-        //   return new App(options.App == "wallet" ? AppType.Wallet : AppType.Validator);
-        static Application StartApp(Options options, Phone phone) =>
-            throw new NotImplementedException("The app is not wired to the device yet.");
+        // THE place where the phone starts the app, as its platform code would: the configuration from the app's
+        // appsettings.json (gateway address overridden), the stores in the data folder, Shiny, then the app.
+        static Application StartApp(Options options, Phone phone)
+        {
+            using (var appSettings = typeof(App).Assembly.GetManifestResourceStream("DGC.Client.Mobile.UI.appsettings.json"))
+                Startup.Configuration = new ConfigurationBuilder().AddJsonStream(appSettings)
+                    .AddInMemoryCollection(options.Gateway == null ? null : new Dictionary<string, string> { ["DGCGateway:BaseAddress"] = options.Gateway })
+                    .Build();
+            ShinyHost.Init(new PhonePlatform(new DirectoryInfo(options.DataFolder)), new Startup(phone.AddServices));
+            return new App(options.App == "wallet" ? AppType.Wallet : AppType.Validator);
+        }
+    }
+
+    /// <summary>What Shiny asks of the phone: its name and the app's data folder, where the settings stores live.</summary>
+    sealed record PhonePlatform(DirectoryInfo AppData) : IPlatform
+    {
+        public string Name => "Android";
     }
 }

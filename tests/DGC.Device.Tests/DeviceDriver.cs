@@ -14,7 +14,7 @@ namespace DGC.Device.Tests
         public static readonly TimeSpan Timeout = TimeSpan.FromSeconds(60);
         readonly Process _process;
         readonly BlockingCollection<string> _lines = new BlockingCollection<string>();
-        readonly StringBuilder _output = new StringBuilder();
+        readonly StringBuilder _output = new StringBuilder(), _log = new StringBuilder();
         readonly bool _ownsData;
         string _echo;
 
@@ -23,16 +23,21 @@ namespace DGC.Device.Tests
         {
             _ownsData = dataFolder == null;
             DataFolder = dataFolder ?? Directory.CreateTempSubdirectory("device-").FullName;
-            var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, StandardInputEncoding = new UTF8Encoding(false), StandardOutputEncoding = Encoding.UTF8 };
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, StandardInputEncoding = new UTF8Encoding(false), StandardOutputEncoding = Encoding.UTF8 };
             foreach (var arg in new[] { Path.Combine(AppContext.BaseDirectory, "Device.dll"), app, "--gateway", gateway, "--data", DataFolder })
                 start.ArgumentList.Add(arg);
             _process = Process.Start(start);
             _process.StandardInput.AutoFlush = true;
             _process.OutputDataReceived += (_, e) => { if (e.Data == null) _lines.CompleteAdding(); else _lines.Add(e.Data); };
+            _process.ErrorDataReceived += (_, e) => { lock (_log) _log.AppendLine(e.Data); };
             _process.BeginOutputReadLine();
+            _process.BeginErrorReadLine();
         }
 
         public string DataFolder { get; }
+
+        /// <summary>What the app logged (the device's stderr).</summary>
+        public string Log { get { lock (_log) return _log.ToString(); } }
 
         /// <summary>Types a line; later waits look only at what the device prints after taking it.</summary>
         public void Send(string line)
@@ -41,12 +46,8 @@ namespace DGC.Device.Tests
             _process.StandardInput.WriteLine(line);
         }
 
-        /// <summary>Reads on until each text has shown in a screen or a line; returns the screen or line that showed the last.</summary>
-        public string WaitFor(params string[] texts)
-        {
-            var missing = texts.ToList();
-            return WaitFor(shown => { missing.RemoveAll(shown.Contains); return missing.Count == 0; }, () => string.Join(", ", missing));
-        }
+        /// <summary>Reads on until a screen or a line shows all the texts; returns it.</summary>
+        public string WaitFor(params string[] texts) => WaitFor(shown => texts.All(shown.Contains), () => string.Join(", ", texts));
 
         /// <summary>Reads on until a screen ("=== Page" … "---") or a line outside one matches; returns it.</summary>
         public string WaitFor(Func<string, bool> match, Func<string> what = null)
@@ -57,7 +58,7 @@ namespace DGC.Device.Tests
             {
                 var left = deadline - DateTime.UtcNow;
                 if (left < TimeSpan.Zero || !_lines.TryTake(out var line, left))
-                    throw new TimeoutException($"The device did not show {what?.Invoke() ?? "the expected screen"}. It printed:\n{_output}");
+                    throw new TimeoutException($"The device did not show {what?.Invoke() ?? "the expected screen"}. It printed:\n{_output}\nIts log:\n{Log}");
                 _output.AppendLine(line);
                 if (_echo != null) { if (line == _echo) _echo = null; continue; }
                 if (line.StartsWith("=== ")) screen = new StringBuilder();

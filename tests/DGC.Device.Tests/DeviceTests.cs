@@ -15,9 +15,10 @@ namespace DGC.Device.Tests
         public void VerifierStartsReadiesCertLogicAndStoresTheGatewayData()
         {
             using var device = new DeviceDriver("verifier", _gateway.Address);
-            device.WaitFor("=== VMainPage", "Очитај ЕУ ДЗС", "Добро дошли у апликацију Очитај ЕУ ДЗС", "] ic_help", "] Скенирање", "] Политика приватности",
-                "[webview] invokeCSharpAction(ready)");
-            device.WaitFor(screen => screen.StartsWith("=== VMainPage") && !screen.Contains("(refreshing)"));
+            device.WaitFor("[webview] invokeCSharpAction(ready)");
+            var screen = device.WaitFor(shown => shown.StartsWith("=== VMainPage") && !shown.Contains("(refreshing)"));
+            foreach (var text in new[] { "Очитај ЕУ ДЗС", "Добро дошли у апликацију Очитај ЕУ ДЗС", "] ic_help", "] Скенирање", "] Политика приватности" })
+                Assert.Contains(text, screen);
             var cache = JsonNode.Parse(File.ReadAllText(Path.Combine(device.DataFolder, "secure", "DGC.Client.Mobile.UI.Settings.UserSettings.SecureUserSettings.json")));
             Assert.NotEmpty(cache["CachedTrustListsForCountries"]["RS"].AsArray());
             Assert.NotEmpty(cache["CachedValidationRulesForCountries"]["RS"].AsObject());
