@@ -11,7 +11,7 @@ namespace DGC.Device.Tests
 {
     public sealed class DeviceDriver : IDisposable
     {
-        public static readonly TimeSpan Timeout = TimeSpan.FromSeconds(60);
+        public static readonly TimeSpan Timeout = TimeSpan.FromSeconds(30);
         readonly Process _process;
         readonly BlockingCollection<string> _lines = new BlockingCollection<string>();
         readonly StringBuilder _output = new StringBuilder(), _log = new StringBuilder();
@@ -42,15 +42,15 @@ namespace DGC.Device.Tests
         /// <summary>Types a line; later waits look only at what the device prints after taking it.</summary>
         public void Send(string line)
         {
-            _echo = "> " + line;
+            _echo = "> " + line.Trim();
             _process.StandardInput.WriteLine(line);
         }
 
         /// <summary>Reads on until a screen or a line shows all the texts; returns it.</summary>
-        public string WaitFor(params string[] texts) => WaitFor(shown => texts.All(shown.Contains), () => string.Join(", ", texts));
+        public string WaitFor(params string[] texts) => WaitFor(shown => texts.All(shown.Contains), string.Join(", ", texts));
 
         /// <summary>Reads on until a screen ("=== Page" … "---") or a line outside one matches; returns it.</summary>
-        public string WaitFor(Func<string, bool> match, Func<string> what = null)
+        public string WaitFor(Func<string, bool> match, string what = "the expected screen")
         {
             var deadline = DateTime.UtcNow + Timeout;
             StringBuilder screen = null;
@@ -58,7 +58,7 @@ namespace DGC.Device.Tests
             {
                 var left = deadline - DateTime.UtcNow;
                 if (left < TimeSpan.Zero || !_lines.TryTake(out var line, left))
-                    throw new TimeoutException($"The device did not show {what?.Invoke() ?? "the expected screen"}. It printed:\n{_output}\nIts log:\n{Log}");
+                    throw new TimeoutException($"The device did not show {what}. It printed:\n{_output}\nIts log:\n{Log}");
                 _output.AppendLine(line);
                 if (_echo != null) { if (line == _echo) _echo = null; continue; }
                 if (line.StartsWith("=== ")) screen = new StringBuilder();
