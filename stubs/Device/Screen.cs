@@ -85,6 +85,11 @@ namespace DeviceHost
                 case CollectionView cv:
                     var items = cv.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
                     if (items.Count == 0 && cv.EmptyView is string empty) lines.Add(empty);
+                    if (cv.Header is View header) // shown above the items, bound to what the list is bound to
+                    {
+                        if (header.Parent != cv) cv.AddLogicalChild(header);
+                        Walk(header, lines);
+                    }
                     var views = _itemViews.GetOrCreateValue(cv);
                     foreach (var gone in views.Keys.Except(items).ToList()) { cv.RemoveLogicalChild(views[gone]); views.Remove(gone); }
                     foreach (var item in items)
