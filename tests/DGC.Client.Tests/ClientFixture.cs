@@ -48,6 +48,7 @@ namespace DGC.Client.Tests
             services.AddSingleton<IConnectivity>(Connectivity);
             services.RegisterModule<HttpModule>();
             services.RegisterModule<ServicesModule>();
+            services.AddSingleton<ICertLogicEvaluator, PassingCertLogicEvaluator>();
             ShinyHost.ServiceProvider = services.BuildServiceProvider();
         }
 
@@ -115,15 +116,9 @@ namespace DGC.Client.Tests
 
         public event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged { add { } remove { } }
     }
-}
 
-namespace DGC.Client.Mobile.UI.Services
-{
-    /// <summary>
-    /// Stands in for the app's web-view CertLogic evaluator that ServicesModule registers (002, not
-    /// built yet): every rule passes.
-    /// </summary>
-    public class CertLogicEvaluator : ICertLogicEvaluator
+    /// <summary>In place of the app's web-view CertLogic evaluator: every rule passes.</summary>
+    public class PassingCertLogicEvaluator : ICertLogicEvaluator
     {
         public Task InitializeAsync() => Task.CompletedTask;
 
