@@ -68,8 +68,8 @@ namespace DGC.Client.Mobile.UI.Modules
                             // constructor throws while the client is built.
                             httpClient.BaseAddress = new Uri(dgcgatewayConfiguration.BaseAddress);
 
-                            // setup headers
-                            foreach (var (key, value) in dgcgatewayConfiguration.Headers)
+                            // setup headers (an empty "Headers" section binds to null)
+                            foreach (var (key, value) in dgcgatewayConfiguration.Headers ?? new())
                             {
                                 // Headers.Add throws when a configured value is invalid for a
                                 // header.

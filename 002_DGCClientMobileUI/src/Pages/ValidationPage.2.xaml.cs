@@ -52,7 +52,7 @@ namespace DGC.Client.Mobile.UI.Pages {
             var bodyGrid = new Grid();
             Grid.SetRow(bodyGrid, 1);
             bodyGrid.BackgroundColor = (Color)FindStaticResource("BodyBackgroundColor2");
-            bodyGrid.RowDefinitions.Add(new RowDefinition { Height = (GridLength)FindStaticResource("HeaderHeight") });
+            bodyGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength((double)FindStaticResource("HeaderHeight")) });
             bodyGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1d, GridUnitType.Star) });
 
             var headerBackground = new Label();

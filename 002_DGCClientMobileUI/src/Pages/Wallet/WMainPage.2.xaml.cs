@@ -282,7 +282,7 @@ namespace DGC.Client.Mobile.UI.Pages.Wallet
                 RowSpacing = 0,
                 VerticalOptions = LayoutOptions.FillAndExpand
             };
-            layout.RowDefinitions.Add(new RowDefinition { Height = (GridLength)FindResource("HeaderHeight") });
+            layout.RowDefinitions.Add(new RowDefinition { Height = new GridLength((double)FindResource("HeaderHeight")) });
             layout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
             layout.Children.Add(webViewAnchor);
             layout.Children.Add(header);
