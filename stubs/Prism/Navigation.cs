@@ -115,13 +115,21 @@ namespace Prism.Navigation
             var navigation = Application.Current.MainPage.Navigation;
             if (navigation.ModalStack.Count == 0 || !await CanLeave(navigation.ModalStack.Last(), parameters)) return false;
             var popped = new List<Page>();
-            do popped.Add(await navigation.PopModalAsync(animated));
-            while (toRoot && navigation.ModalStack.Count > 0);
+            Popping = true;
+            try { do popped.Add(await navigation.PopModalAsync(animated)); while (toRoot && navigation.ModalStack.Count > 0); }
+            finally { Popping = false; }
+            Popped(popped, parameters);
+            return true;
+        }
 
+        /// <summary>True while this service pops; PrismApplicationBase gives other pops (the back key) their page events.</summary>
+        internal static bool Popping { get; private set; }
+
+        internal static void Popped(List<Page> popped, INavigationParameters parameters)
+        {
             foreach (var page in popped) (page.BindingContext as INavigatedAware)?.OnNavigatedFrom(parameters);
             (PrismApplicationBase.TopPage.BindingContext as INavigatedAware)?.OnNavigatedTo(parameters);
             foreach (var page in popped) (page.BindingContext as IDestructible)?.Destroy();
-            return true;
         }
 
         private static async Task<bool> CanLeave(Page page, INavigationParameters parameters) =>

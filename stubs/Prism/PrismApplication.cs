@@ -32,6 +32,8 @@ namespace Prism
             Container = ContainerLocator.Provider?.Invoke() ?? services.BuildServiceProvider();
             Logger = Container.GetRequiredService<ILogger>();
             NavigationService = Container.GetRequiredService<INavigationService>();
+            // A modal page popped past the navigation service (the back key) gets the page events of a GoBack.
+            ModalPopped += (s, e) => { if (!PageNavigationService.Popping) PageNavigationService.Popped(new() { e.Modal }, new NavigationParameters()); };
             OnInitialized();
         }
 
