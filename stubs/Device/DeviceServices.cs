@@ -10,13 +10,10 @@ using Xamarin.Essentials.Interfaces;
 
 namespace DeviceHost
 {
-    /// <summary>Internet, or none while switched off with `network off`.</summary>
+    /// <summary>Internet, or none while switched off with `network off` (on the loop, which hears the change at once).</summary>
     public sealed class PhoneConnectivity : IConnectivity
     {
-        readonly PhoneLoop _loop;
         bool _on = true;
-
-        public PhoneConnectivity(PhoneLoop loop) => _loop = loop;
 
         public NetworkAccess NetworkAccess => _on ? NetworkAccess.Internet : NetworkAccess.None;
         public event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged;
@@ -26,7 +23,7 @@ namespace DeviceHost
             if (_on == on) return;
             _on = on;
             var profiles = on ? new[] { ConnectionProfile.WiFi } : new ConnectionProfile[0];
-            _loop.Post(() => ConnectivityChanged?.Invoke(this, new ConnectivityChangedEventArgs(NetworkAccess, profiles)));
+            ConnectivityChanged?.Invoke(this, new ConnectivityChangedEventArgs(NetworkAccess, profiles));
         }
     }
 

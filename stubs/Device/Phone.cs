@@ -28,12 +28,13 @@ namespace DeviceHost
         Application _app;
         Page _shown;
         string _lastScreen;
-        bool _stepPending = true; // the start is the first step
+        bool _stepPending = true; // the start is the first step: its screen is printed
+        bool _lineTaken; // a typed line is being handled: the reader waits for the screen after it
 
         public Phone(string dataFolder)
         {
             Directory.CreateDirectory(dataFolder);
-            Connectivity = new PhoneConnectivity(Loop);
+            Connectivity = new PhoneConnectivity();
             Permissions = new PhonePermissions(Show, Path.Combine(dataFolder, "permissions.txt"));
             _webViews = new WebViews(Loop);
         }
@@ -110,13 +111,14 @@ namespace DeviceHost
             var screen = _screen.Render(Displayed, dialog == null ? null : dialog with { Answer = i => { _dialogs.Remove(dialog); dialog.Answer(i); } });
             if (screen != _lastScreen || _stepPending) Console.WriteLine(screen);
             _lastScreen = screen;
-            if (_stepPending) { _stepPending = false; _stepDone.Release(); }
+            _stepPending = false;
+            if (_lineTaken) { _lineTaken = false; _stepDone.Release(); }
         }
 
-        // One line at a time: the next is read once the screen has settled after the last.
+        // One line at a time: the next is read once the screen has settled after the last. A line that comes before
+        // the start has settled is taken in order with it, as the phone's state (`network off`: the app starts offline).
         void ReadInput()
         {
-            _stepDone.Wait();
             string line;
             while ((line = Console.ReadLine()) != null)
             {
@@ -129,7 +131,7 @@ namespace DeviceHost
 
         void Handle(string line)
         {
-            _stepPending = true;
+            _stepPending = _lineTaken = true;
             Console.WriteLine($"> {line}");
             var space = line.IndexOf(' ');
             var (command, argument) = space < 0 ? (line, "") : (line.Substring(0, space), line.Substring(space + 1).Trim());
