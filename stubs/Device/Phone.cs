@@ -30,6 +30,7 @@ namespace DeviceHost
         string _lastScreen;
         bool _stepPending = true; // the start is the first step: its screen is printed
         bool _lineTaken; // a typed line is being handled: the reader waits for the screen after it
+        readonly ManualResetEventSlim _started = new ManualResetEventSlim(); // the start's screen is printed
 
         public Phone(string dataFolder)
         {
@@ -64,8 +65,8 @@ namespace DeviceHost
             MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (_, a) => Show(new Dialog(new[] { a.Title, a.Message },
                 a.Accept == null ? new[] { a.Cancel } : new[] { a.Accept, a.Cancel }, i => a.SetResult(i == 0 && a.Accept != null))));
             Loop.Quiet += PrintScreen;
-            Loop.Post(() => Attach(createApp()));
             new Thread(ReadInput) { IsBackground = true }.Start();
+            Loop.Post(() => Attach(createApp()));
             Loop.Run();
         }
 
@@ -112,20 +113,23 @@ namespace DeviceHost
             if (screen != _lastScreen || _stepPending) Console.WriteLine(screen);
             _lastScreen = screen;
             _stepPending = false;
+            _started.Set();
             if (_lineTaken) { _lineTaken = false; _stepDone.Release(); }
         }
 
-        // One line at a time: the next is read once the screen has settled after the last. A line that comes before
-        // the start has settled is taken in order with it, as the phone's state (`network off`: the app starts offline).
+        // One line at a time: the next is read once the screen has settled after the last. `network off|on` typed before
+        // the start has settled is taken at once, in order, as the phone's state the app starts in; other lines wait for it.
         void ReadInput()
         {
             string line;
             while ((line = Console.ReadLine()) != null)
             {
                 if ((line = line.Trim()).Length == 0) continue;
+                if (!line.StartsWith("network ")) _started.Wait();
                 Loop.Post(() => Handle(line));
                 _stepDone.Wait();
             }
+            _started.Wait();
             Loop.Post(() => Handle("quit"));
         }
 
