@@ -18,11 +18,13 @@ namespace DGC.Device.Tests
         readonly bool _ownsData;
         string _echo;
 
-        /// <summary>Starts the device as app ("verifier" or "wallet"); dataFolder null: a new temporary one, deleted on Dispose.</summary>
-        public DeviceDriver(string app, string gateway, string dataFolder = null)
+        /// <summary>Starts the device as app ("verifier" or "wallet"); dataFolder null: a new temporary one, deleted on Dispose,
+        /// that prepare may fill first (as an earlier run of the app would have).</summary>
+        public DeviceDriver(string app, string gateway, string dataFolder = null, Action<string> prepare = null)
         {
             _ownsData = dataFolder == null;
             DataFolder = dataFolder ?? Directory.CreateTempSubdirectory("device-").FullName;
+            prepare?.Invoke(DataFolder);
             var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, StandardInputEncoding = new UTF8Encoding(false), StandardOutputEncoding = Encoding.UTF8 };
             foreach (var arg in new[] { Path.Combine(AppContext.BaseDirectory, "Device.dll"), app, "--gateway", gateway, "--data", DataFolder })
                 start.ArgumentList.Add(arg);
