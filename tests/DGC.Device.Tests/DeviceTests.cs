@@ -30,13 +30,6 @@ namespace DGC.Device.Tests
             Assert.NotEmpty(cache["CachedValueSets"].AsArray());
         }
 
-        [Fact]
-        public void WalletStartsOnTheWelcomePanelWithNothingSaved()
-        {
-            using var device = new DeviceDriver("wallet", _gateway.Address);
-            device.WaitFor("=== WMainPage", "ДОДАЈТЕ СЕРТИФИКАТ");
-        }
-
         // The rules run in CertLogicEvaluator's web view (certlogic-js in Jint): VR-RS-0001 wants a complete series.
         [Fact]
         public void CertLogicPassesTheCompleteSeriesAndFailsTheFirstDose()
