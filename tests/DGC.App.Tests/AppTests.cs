@@ -27,7 +27,7 @@ namespace DGC.App.Tests
     {
         static readonly Phone Phone = new Phone(Directory.CreateTempSubdirectory("dgc-phone").FullName);
 
-        record Platform(string Name, DirectoryInfo AppData) : IPlatform;
+        internal record Platform(string Name, DirectoryInfo AppData) : IPlatform;
 
         static AppTests()
         {
