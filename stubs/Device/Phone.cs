@@ -31,6 +31,7 @@ namespace DeviceHost
         bool _stepPending = true; // the start is the first step: its screen is printed
         bool _lineTaken; // a typed line is being handled: the reader waits for the screen after it
         readonly ManualResetEventSlim _started = new ManualResetEventSlim(); // the start's screen is printed
+        TextReader _input;
 
         public Phone(string dataFolder)
         {
@@ -55,10 +56,12 @@ namespace DeviceHost
         /// <summary>Shows an alert or a system prompt over the screen.</summary>
         public void Show(Dialog dialog) => Loop.Post(() => _dialogs.Add(dialog));
 
-        /// <summary>Starts the Forms platform, then (on the loop) the app that createApp makes; runs until the app quits.</summary>
-        public void Run(Func<Application> createApp)
+        /// <summary>Starts the Forms platform, then (on the loop) the app that createApp makes; runs until the app quits.
+        /// The typed lines come from input (null: the console).</summary>
+        public void Run(Func<Application> createApp, TextReader input = null)
         {
             Console.OutputEncoding = Console.InputEncoding = Encoding.UTF8;
+            _input = input ?? Console.In;
             FormsPlatform.Init(Loop, Quit);
             RxApp.MainThreadScheduler = new SynchronizationContextScheduler(Loop);
             Trace.Listeners.Add(new TextWriterTraceListener(Console.Error));
@@ -122,7 +125,7 @@ namespace DeviceHost
         void ReadInput()
         {
             string line;
-            while ((line = Console.ReadLine()) != null)
+            while ((line = _input.ReadLine()) != null)
             {
                 if ((line = line.Trim()).Length == 0) continue;
                 if (!line.StartsWith("network ")) _started.Wait();

@@ -47,10 +47,9 @@ namespace DGC.App.Tests
                     .AddInMemoryCollection(new Dictionary<string, string> { ["DGCGateway:BaseAddress"] = Gateway.Address }).Build();
             new Thread(() => Phone.Run(() =>
             {
-                Console.SetIn(this); // here: Run sets the input encoding first, which drops an earlier reader
                 ShinyHost.Init(new AppTests.Platform("Android", data), new Startup(Phone.AddServices));
                 return new Client.Mobile.UI.App();
-            })) { IsBackground = true }.Start();
+            }, this)) { IsBackground = true }.Start();
             WaitFor(s => s.StartsWith("=== VMainPage") && !s.Contains("(refreshing)"));
         }
 
