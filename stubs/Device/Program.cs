@@ -53,7 +53,7 @@ namespace DeviceHost
 
         // THE place where the phone starts the app, as its platform code would: the configuration from the app's
         // appsettings.json (gateway address overridden), the stores in the data folder, Shiny, then the app.
-        static Application StartApp(Options options, Phone phone)
+        internal static Application StartApp(Options options, Phone phone)
         {
             using (var appSettings = typeof(App).Assembly.GetManifestResourceStream("DGC.Client.Mobile.UI.appsettings.json"))
                 Startup.Configuration = new ConfigurationBuilder().AddJsonStream(appSettings)

@@ -3,7 +3,6 @@
 // container gives them, and the refresh job as Startup registers it on iOS.
 using System;
 using System.Collections.Concurrent;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -15,7 +14,6 @@ using DGC.Contract;
 using DGC.Contract.Model;
 using DGC.Tests.Shared;
 using DeviceHost;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using Prism;
@@ -42,14 +40,8 @@ namespace DGC.App.Tests
             var data = Directory.CreateTempSubdirectory("dgc-callers");
             Phone = new Phone(data.FullName);
             Console.SetOut(new Printed(_printed));
-            using (var appSettings = typeof(Client.Mobile.UI.App).Assembly.GetManifestResourceStream("DGC.Client.Mobile.UI.appsettings.json"))
-                Startup.Configuration = new ConfigurationBuilder().AddJsonStream(appSettings)
-                    .AddInMemoryCollection(new Dictionary<string, string> { ["DGCGateway:BaseAddress"] = Gateway.Address }).Build();
-            new Thread(() => Phone.Run(() =>
-            {
-                ShinyHost.Init(new AppTests.Platform("Android", data), new Startup(Phone.AddServices));
-                return new Client.Mobile.UI.App();
-            }, this)) { IsBackground = true }.Start();
+            var options = new Options("verifier", Gateway.Address, data.FullName);
+            new Thread(() => Phone.Run(() => Program.StartApp(options, Phone), this)) { IsBackground = true }.Start();
             WaitFor(s => s.StartsWith("=== VMainPage") && !s.Contains("(refreshing)"));
         }
 
