@@ -6,13 +6,14 @@ namespace DGC.Client.Mobile.UI.Pages.Wallet
 {
     public partial class WMainPage : ContentPage
     {
+        /// <summary>The list's row template: a row built by LoadDataTemplate.</summary>
+        private object LoadCertificateTemplate() => LoadDataTemplate(this);
+
         /// <summary>
         /// Factory for one wallet row: a type badge, a title and date column, and a delete button.
         /// It is called for each cell the list creates, so every row gets new view objects but
         /// reads the same resources.
         /// </summary>
-        private object LoadCertificateTemplate() => LoadDataTemplate(this);
-
         public static ViewCell LoadDataTemplate(WMainPage root)
         {
             var viewCell = new ViewCell();
