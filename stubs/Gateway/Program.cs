@@ -9,6 +9,7 @@ var port = int.Parse(args[0]);
 var root = args.Length > 1 ? args[1] : Path.Combine(AppContext.BaseDirectory, "data");
 var listener = new HttpListener();
 listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+listener.Prefixes.Add($"http://localhost:{port}/");
 listener.Start();
 Console.WriteLine($"Gateway listening on http://127.0.0.1:{port}/");
 while (true)

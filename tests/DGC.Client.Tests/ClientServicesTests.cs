@@ -56,7 +56,7 @@ namespace DGC.Client.Tests
             Assert.Empty(_settings.CachedValidationRulesForCountries["ME"]);
 
             var (countries, trustLists, stamp) = (_settings.CachedOnboardedCountries, _settings.CachedTrustListsForCountries, _settings.CacheTimestampUtc);
-            _settings.DGCGateway.BaseAddress = $"http://127.0.0.1:{GatewayProcess.FreePort()}/";
+            _settings.DGCGateway.BaseAddress = $"http://localhost:{GatewayProcess.FreePort()}/";
             var (success, message) = await Refresh();
             Assert.False(success);
             Assert.NotEmpty(message);

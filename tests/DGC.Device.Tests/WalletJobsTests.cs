@@ -125,7 +125,7 @@ namespace DGC.Device.Tests
             Add(device, "vaccination", "Доза вакцинације 2/2");
             device.Send("quit");
             device.WaitFor("[device] the app closed");
-            using var again = new DeviceDriver("wallet", $"http://127.0.0.1:{GatewayProcess.FreePort()}/", device.DataFolder);
+            using var again = new DeviceDriver("wallet", $"http://localhost:{GatewayProcess.FreePort()}/", device.DataFolder);
             var shown = again.WaitFor("=== WMainPage", "Доза вакцинације 2/2");
             Tap(again, shown, "ДОДАЈТЕ СЕРТИФИКАТ", "Нови сертификат");
             Scan(again, "test", "Антигенски тест", "Валидан сертификат");

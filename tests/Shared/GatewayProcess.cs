@@ -17,7 +17,7 @@ namespace DGC.Tests.Shared
             var port = FreePort();
             _process = Process.Start(new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "Gateway.dll")}\" {port}") { RedirectStandardOutput = true });
             while (_process.StandardOutput.ReadLine() is string line && !line.StartsWith("Gateway listening")) { }
-            Address = $"http://127.0.0.1:{port}/";
+            Address = $"http://localhost:{port}/";
         }
 
         public string Address { get; }
