@@ -96,7 +96,7 @@ namespace DGC.Client.Services
 
             // Returns an empty list rather than null when the refresh did not add this country,
             // for example because it is not onboarded or the refresh failed.
-            return _userSettings.CachedTrustListsForCountries.ContainsKey(country) ? _userSettings.CachedTrustListsForCountries[country] : new List<TrustList>();
+            return _userSettings.CachedTrustListsForCountries?.ContainsKey(country) == true ? _userSettings.CachedTrustListsForCountries[country] : new List<TrustList>();
         }
 
         public async Task<Dictionary<string, List<ValidationRule>>> GetValidationRulesForCountryAsync(string country)
@@ -108,7 +108,7 @@ namespace DGC.Client.Services
             }
 
             // Unlike trust lists, missing rules yield null, so callers must handle null.
-            if (_userSettings.CachedValidationRulesForCountries.ContainsKey(country))
+            if (_userSettings.CachedValidationRulesForCountries?.ContainsKey(country) == true)
                 return _userSettings.CachedValidationRulesForCountries[country];
 
             return null;

@@ -39,9 +39,9 @@ namespace DGC.Client.Services
 
                 // fetch Trust list data for country
                 var trustLists = _settings.CachedTrustListsForCountries ?? new Dictionary<string, List<TrustList>>();
-                // A null country refreshes every onboarded country; otherwise only that one, and
-                // nothing is fetched when it is not in the onboarded list.
-                foreach (var c in onboardedCountries.Where(c => country == null || c == country))
+                // A null country refreshes every onboarded country; otherwise that one, if onboarded,
+                // and the onboarded countries already cached, as the timestamp below covers them all.
+                foreach (var c in onboardedCountries.Where(c => country == null || c == country || trustLists.ContainsKey(c)))
                 {
                     // The DCC, recovery and test trust lists are fetched separately and merged in
                     // that order into one list per country.
@@ -60,7 +60,7 @@ namespace DGC.Client.Services
 
                 // fetch validation rules data for country
                 var validationRules = _settings.CachedValidationRulesForCountries ?? new Dictionary<string, Dictionary<string, List<ValidationRule>>>();
-                foreach (var c in onboardedCountries.Where(c => country == null || c == country))
+                foreach (var c in onboardedCountries.Where(c => country == null || c == country || validationRules.ContainsKey(c)))
                 {
                     validationRules[c] = await _dgcGatewayApi.ExecuteAsync((ct, api) => api.GetValidationRulesByCountryAsync(c, ct), cancelToken);
                 }

@@ -55,13 +55,12 @@ namespace DGC.Client.Mobile.UI
                     Logger.Log(e.Exception.Message);
                 };
 
-                // Startup navigation failures are swallowed below, so the app stays up without a
-                // main page.
+                // Startup navigation failures are logged below; the app stays up without a main page.
                 await NavigationService.NavigateAsync(_appType == AppType.Wallet ? "WMainPage" : "VMainPage");
             }
-            catch(Exception)
+            catch(Exception ex)
             {
-                
+                Logger.Log(ex.ToString());
             }
         }
 

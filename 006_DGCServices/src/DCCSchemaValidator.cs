@@ -31,7 +31,8 @@ namespace DGC.Services
             // message.
             try
             {
-                var instance = JsonDocument.Parse(dccJsonString).RootElement;
+                using var document = JsonDocument.Parse(dccJsonString);
+                var instance = document.RootElement;
                 var schema = JsonSchema.FromText(_schema);
                 var result = schema.Evaluate(instance, new EvaluationOptions { OutputFormat = OutputFormat.List });
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading.Tasks;
 using DGC.Client.Contract;
 using DGC.Client.Mobile.Services.Jobs;
@@ -54,6 +55,10 @@ namespace DGC.Client.Tests
             Assert.Equal((true, null), await Refresh());
             Assert.Equal(new[] { "RS", "ME" }, _settings.CachedTrustListsForCountries.Keys);
             Assert.Empty(_settings.CachedValidationRulesForCountries["ME"]);
+            // One country's refresh renews the timestamp of all, so the other cached countries are fetched too.
+            var stale = _settings.CachedTrustListsForCountries["ME"] = new List<TrustList>();
+            Assert.Equal((true, null), await Refresh("RS"));
+            Assert.NotSame(stale, _settings.CachedTrustListsForCountries["ME"]);
 
             var (countries, trustLists, stamp) = (_settings.CachedOnboardedCountries, _settings.CachedTrustListsForCountries, _settings.CacheTimestampUtc);
             _settings.DGCGateway.BaseAddress = $"http://localhost:{GatewayProcess.FreePort()}/";
@@ -83,6 +88,13 @@ namespace DGC.Client.Tests
 
             Assert.Empty(await provider.GetTrustListsForCountryAsync("XX"));
             Assert.Null(await provider.GetValidationRulesForCountryAsync("XX"));
+
+            // First use with the gateway unreachable: nothing cached, nothing thrown.
+            _settings.ClearCache(false);
+            _settings.DGCGateway.BaseAddress = $"http://localhost:{GatewayProcess.FreePort()}/";
+            provider = ShinyHost.Resolve<IDGCDataProvider>();
+            Assert.Empty(await provider.GetTrustListsForCountryAsync("RS"));
+            Assert.Null(await provider.GetValidationRulesForCountryAsync("RS"));
         }
 
         [Theory]
@@ -105,8 +117,12 @@ namespace DGC.Client.Tests
             {
                 ["ruleNotUpload"] = new List<ValidationRule> { ClientFixture.Samples["ruleNotUpload"].ToObject<ValidationRule>() },
             };
+            // VR-RS-0001 with its signed content altered, signer and signature kept.
+            var genuine = rules["VR-RS-0001"][0];
+            var altered = Encoding.Latin1.GetString(Convert.FromBase64String(genuine.Cms)).Replace("VR-RS-0001", "VR-RS-0009");
+            rules["altered"] = new List<ValidationRule> { new ValidationRule { Cms = Convert.ToBase64String(Encoding.Latin1.GetBytes(altered)), ValidFrom = genuine.ValidFrom, ValidTo = genuine.ValidTo } };
             var extracted = await ValidationRuleExtractService.ExtractRules("RS", rules);
-            Assert.Equal(new[] { ("VR-RS-0001", RuleExtractionStatus.Success, "VR-RS-0001"), ("TR-RS-0001", RuleExtractionStatus.Success, "TR-RS-0001"), ("ruleNotUpload", RuleExtractionStatus.InvalidSignature, null) },
+            Assert.Equal(new[] { ("VR-RS-0001", RuleExtractionStatus.Success, "VR-RS-0001"), ("TR-RS-0001", RuleExtractionStatus.Success, "TR-RS-0001"), ("ruleNotUpload", RuleExtractionStatus.InvalidSignature, null), ("altered", RuleExtractionStatus.InvalidSignature, null) },
                 extracted.Select(r => (r.Name, r.Status, r.Rule?.Identifier)));
         }
 

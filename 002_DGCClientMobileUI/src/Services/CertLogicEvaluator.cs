@@ -83,7 +83,8 @@ namespace DGC.Client.Mobile.UI.Services
 
         void InitializeWebView()
         {
-            if (!_isInitialized)
+            // A web view still loading its page is waited for, not replaced.
+            if (!_isInitialized && _webView is null)
             {
                 // The main page must contain a StackLayout named webViewAnchor, or no evaluator
                 // can be created.

@@ -38,6 +38,7 @@ namespace DGC.Validation.Models
 
         private void initialize(DGCV1RawData data)
         {
+            if (data == null) return;
             var cbor = CBORObject.DecodeFromBytes(data.Data, CBOREncodeOptions.Default);
             var json = cbor.ToJSONString();
             // The schema check runs on the JSON form of the CBOR payload; Source stays null when

@@ -173,7 +173,8 @@ namespace DGC.Validation.Services
                                 break;
                             }
 
-                        if (!isUploadCertificate) continue;
+                        // The signer's signature over the rule content must hold under the upload key.
+                        if (!isUploadCertificate || !signer.Verify(cmsCert.GetPublicKey())) continue;
 
                         foreach (var csca in cscaCerts)
                         {

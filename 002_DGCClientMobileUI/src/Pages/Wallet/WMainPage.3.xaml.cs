@@ -75,7 +75,7 @@ namespace DGC.Client.Mobile.UI.Pages.Wallet
                                     Value = (Color)Application.Current.Resources["CertificateTestColor"]
                                 },new Setter
                                 {
-                                    Property = BackgroundColorProperty,
+                                    Property = Frame.BorderColorProperty,
                                     Value = (Color)Application.Current.Resources["CertificateTestColor"]
                                 }
                             }
